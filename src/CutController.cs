@@ -223,7 +223,7 @@ public class CutController : MonoBehaviour
             SaberNoteRenderer saberNoteRenderer = boxHit.collider.GetComponent<SaberNoteRenderer>();
             // Directional notes need the swipe within 60 degrees of their direction and get an
             // extra 0.5 of depth.
-            if ((!saberNoteRenderer.direction.HasValue && saberNoteRenderer.transform.position.z < actualThreshold) || (Vector3.Angle(lastDirection, saberNoteRenderer.direction.Value) < 60f && saberNoteRenderer.transform.position.z < actualThreshold + 0.5f))
+            if ((!saberNoteRenderer.direction.HasValue && saberNoteRenderer.transform.position.z < actualThreshold) || (saberNoteRenderer.direction.HasValue && Vector3.Angle(lastDirection, saberNoteRenderer.direction.Value) < 60f && saberNoteRenderer.transform.position.z < actualThreshold + 0.5f))
             {
                 // Colour must match the blade, or an uncoloured blade may cut any note except a
                 // bomb.
@@ -250,7 +250,7 @@ public class CutController : MonoBehaviour
                 actualThreshold = threshold - touch.lastSuccessZOffset + 0.5f;
             }
             SaberNoteRenderer saberNoteRenderer = boxHit.collider.GetComponent<SaberNoteRenderer>();
-            if ((!saberNoteRenderer.direction.HasValue && saberNoteRenderer.transform.position.z < actualThreshold) || (Vector3.Angle(lastDirection, saberNoteRenderer.direction.Value) < 60f && saberNoteRenderer.transform.position.z < actualThreshold + 0.5f))
+            if ((!saberNoteRenderer.direction.HasValue && saberNoteRenderer.transform.position.z < actualThreshold) || (saberNoteRenderer.direction.HasValue && Vector3.Angle(lastDirection, saberNoteRenderer.direction.Value) < 60f && saberNoteRenderer.transform.position.z < actualThreshold + 0.5f))
             {
                 if (saberNoteRenderer.color == touch.color || (touch.color == SaberNoteColor.Any && saberNoteRenderer.color != SaberNoteColor.Bomb))
                 {

@@ -139,6 +139,8 @@ public class SaberSongRenderer : MonoBehaviour
         if (CrossSceneDataStorage.instance.isTutorial)
         {
             currentSong = JsonUtility.FromJson<SaberSong>(tutorialSong.text);
+            renderNotes(currentSong._notes);
+            renderWalls(currentSong._obstacles);
             lightController.setEvents(new List<SaberEvent>(currentSong._events)); 
         }
         else if (CrossSceneDataStorage.instance.song != null)

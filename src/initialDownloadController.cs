@@ -15,6 +15,7 @@ public class initialDownloadController : MonoBehaviour
     public GameObject songSelectionPanel;
     public TextMeshProUGUI progressText;
     public Slider progressSlider;
+    public string downloadUrl = "https://beatsaver.com/download/";
     UnityWebRequest currentWebRequest;
     int currentSongCount;
     int totalSongCount;
@@ -68,7 +69,7 @@ public class initialDownloadController : MonoBehaviour
 
     IEnumerator downloadOneSong(string songUrl)
     {
-        string actualUrl = "https://beatsaver.com/download/" + songUrl;
+        string actualUrl = downloadUrl + songUrl;
         using (UnityWebRequest webRequest = UnityWebRequest.Get(actualUrl))
         {
             this.currentWebRequest = webRequest;
