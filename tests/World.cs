@@ -18,8 +18,9 @@ static class World
 {
     public static string dataDir;
 
-    /// <summary>Destroys every object, clears input and makes a new empty data folder.</summary>
-    public static string reset()
+    /// <summary>Destroys every object, clears input and, unless keepData, makes a new empty data
+    /// folder.</summary>
+    public static string reset(bool keepData = false)
     {
         for (int i = 0; i < 2; i++)
         {
@@ -30,6 +31,7 @@ static class World
         Input.touches.Clear();
         Screen.width = 1280;
         Screen.height = 720;
+        if (keepData) return dataDir;
         dataDir = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dataDir);
         Application.persistentDataPath = dataDir;

@@ -19,7 +19,8 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
         public Material sharedMaterial { get { return current; } set { current = value; ownCopy = false; } }
 
-        /// <summary>The renderer's own copy of its material, made on first use, as the engine gives it.</summary>
+        /// <summary>The renderer's own copy of its material, made on first use after a material is
+        /// assigned, as the engine gives it.</summary>
         public Material material
         {
             get
@@ -31,7 +32,7 @@ namespace UnityEngine
                 }
                 return current;
             }
-            set { current = value; ownCopy = true; }
+            set { sharedMaterial = value; }
         }
     }
 
