@@ -64,10 +64,16 @@ static class World
 
     public static string text(string name, int index = 0) { return find<TMPro.TMP_Text>(name, index).text; }
 
-    /// <summary>Frames until the condition holds, at most limit.</summary>
+    /// <summary>Frames until the condition holds: at most limit, or for what waits on the network,
+    /// as many as five seconds take.</summary>
     public static void until(Func<bool> condition, int limit = 600)
     {
-        for (int i = 0; i < limit && !condition(); i++) Program.tick();
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        for (int i = 0; !condition() && (i < limit || clock.ElapsedMilliseconds < 5000); i++)
+        {
+            Program.tick();
+            if (i >= limit) Thread.Sleep(1);
+        }
         Assert.True(condition(), "condition not reached in " + limit + " frames");
     }
 
