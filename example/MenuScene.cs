@@ -177,7 +177,7 @@ static class MenuScene
         renderer.text = go.AddComponent<TextMeshProUGUI>();
         renderer.text.text = name;
         renderer.panelActiveColor = new Color(1, 1, 1, 1);
-        renderer.textInActiveColor = new Color(0.5f, 0.5f, 0.5f, 1);
+        renderer.textInActiveColor = new Color(0.5f, 0.5f, 0.5f, 0.5f);
         return renderer;
     }
 

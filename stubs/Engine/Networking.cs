@@ -121,7 +121,11 @@ namespace UnityEngine.Networking
             cancel.Cancel();
         }
 
-        public void Dispose() { }
+        /// <summary>Releases the request; one still in flight is aborted.</summary>
+        public void Dispose()
+        {
+            if (!done) cancel.Cancel();
+        }
     }
 
     public static class UnityWebRequestMultimedia
