@@ -10,14 +10,11 @@ namespace UnityEngine
 
     public class AudioClip : Object
     {
-        public int samples { get; private set; }
-        public int channels { get; private set; }
-        public int frequency { get; private set; }
-        public float length { get { return frequency == 0 ? 0 : (float)samples / frequency; } }
+        public float length { get; private set; }
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {
-            return new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency };
+            return new AudioClip { name = name, length = frequency == 0 ? 0 : (float)lengthSamples / frequency };
         }
 
         /// <summary>Reads the fmt and data chunks of a RIFF WAVE file; null when it is not one.</summary>

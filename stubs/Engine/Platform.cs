@@ -11,7 +11,7 @@ using Newtonsoft.Json.Serialization;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform { LinuxPlayer, Android, XboxOne }
+    public enum RuntimePlatform { LinuxPlayer, XboxOne }
 
     public static class Application
     {
@@ -54,7 +54,7 @@ namespace UnityEngine
         public static void LogException(Exception e) { Console.WriteLine("EXCEPTION: " + e); }
     }
 
-    public enum KeyCode { None, Escape, Space, Return }
+    public enum KeyCode { None, Escape }
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
 
     public struct Touch

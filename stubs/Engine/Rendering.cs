@@ -49,7 +49,6 @@ namespace UnityEngine
         float duration = 1;
         bool playOnAwake = true;
         public float time { get; set; }
-        public bool isPlaying { get { return playing; } }
         public MainModule main { get { return new MainModule(this); } }
 
         public void Play()
@@ -57,7 +56,7 @@ namespace UnityEngine
             playing = true;
         }
 
-        public void Stop()
+        void stop()
         {
             if (!playing) return;
             playing = false;
@@ -77,7 +76,7 @@ namespace UnityEngine
                 system.wasActive = active;
                 if (!active || !system.playing) continue;
                 system.time += deltaTime;
-                if (system.time >= system.duration) system.Stop();
+                if (system.time >= system.duration) system.stop();
             }
         }
 

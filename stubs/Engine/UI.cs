@@ -26,7 +26,6 @@ namespace UnityEngine.Events
     {
         List<UnityAction> listeners = new List<UnityAction>();
         public void AddListener(UnityAction call) { listeners.Add(call); }
-        public void RemoveAllListeners() { listeners.Clear(); }
         public void Invoke() { foreach (var l in listeners.ToList()) l(); }
         internal override UnityEventBase copy(Func<object, object> remap)
         {
@@ -40,7 +39,6 @@ namespace UnityEngine.Events
     {
         List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) { listeners.Add(call); }
-        public void RemoveAllListeners() { listeners.Clear(); }
         public void Invoke(T0 arg) { foreach (var l in listeners.ToList()) l(arg); }
         internal override UnityEventBase copy(Func<object, object> remap)
         {
@@ -70,11 +68,10 @@ namespace UnityEngine.UI
         public class ButtonClickedEvent : UnityEvent { }
     }
 
-    /// <summary>Setting value clamps it to 0..1 and invokes onValueChanged when it changes.</summary>
+    /// <summary>Setting value clamps it to 0..maxValue and invokes onValueChanged when it changes.</summary>
     public class Slider : Behaviour
     {
         float current;
-        public float minValue { get; set; }
         public float maxValue { get; set; } = 1;
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
 
@@ -83,7 +80,7 @@ namespace UnityEngine.UI
             get { return current; }
             set
             {
-                var clamped = Mathf.Clamp(value, minValue, maxValue);
+                var clamped = Mathf.Clamp(value, 0, maxValue);
                 if (clamped == current) return;
                 current = clamped;
                 onValueChanged.Invoke(current);
@@ -103,7 +100,7 @@ namespace UnityEngine.UI
 namespace TMPro
 {
     [Flags]
-    public enum FontStyles { Normal = 0, Bold = 1, Italic = 2 }
+    public enum FontStyles { Normal = 0, Bold = 1 }
 
     public class TMP_Text : UnityEngine.Behaviour
     {
