@@ -63,7 +63,7 @@ public class GameTests
     [Fact]
     public void ASwipeThroughANoteInItsDirectionScoresWithEffectsAndVibration()
     {
-        play(World.chart(60, World.note(2, 1, 0, 1, 1)), 4, GraphicSettings.HIGH);
+        play(World.chart(60, World.note(2, 1, 0, 1, 1) + "," + World.note(3, 2, 0, 1, 8)), 4, GraphicSettings.HIGH);
         at(1.85f);
         var output = World.log(() => swipe("mouse", -0.5f, 0.2f, 0, -0.16f, 13));
         var points = int.Parse(World.text("ScoreText"));
@@ -73,6 +73,10 @@ public class GameTests
         Assert.True(World.shown("CutBlue") && World.shown("BlueHit"));
         Assert.Equal("blue blade", World.find<TrailRenderer>("Blade1").material.name);
         Assert.Contains("Device vibrates 10 ms", output);
+        World.run("release");
+        at(2.8f);
+        Assert.DoesNotContain("EXCEPTION", World.log(() => swipe("mouse", -0.2f, -0.8f, 0.1f, 0, 13)));
+        Assert.Equal("2", World.text("ComboText"));
     }
 
     [Fact]
