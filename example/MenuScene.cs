@@ -65,14 +65,7 @@ static class MenuScene
             ui("Spacer" + i, controller.songSelectorContainer.transform);
         }
 
-        var item = prefab("SongItem");
-        item.AddComponent<Image>();
-        var renderer = item.AddComponent<BeatSaverSongItemRenderer>();
-        renderer.highlight = item.GetComponent<Image>();
-        renderer.image = ui("Cover", item.transform).AddComponent<Image>();
-        renderer.nameText = text("Name", item.transform, "", 60);
-        item.AddComponent<Button>().onClick.AddListener(renderer.onClick);
-        controller.songItemPrefab = item;
+        controller.songItemPrefab = songItem("SongItem");
 
         var difficulty = prefab("DifficultyItem");
         var difficultyItem = difficulty.AddComponent<DifficultyItem>();
@@ -107,13 +100,7 @@ static class MenuScene
         var list = panel.AddComponent<RemoteSongList>();
         list.listUrl = server + "songs.json";
         list.songItemContainer = ui("RemoteSongs", panel.transform, -300);
-        list.songItemPrefab = prefab("RemoteSongItem");
-        list.songItemPrefab.AddComponent<Image>();
-        var renderer = list.songItemPrefab.AddComponent<BeatSaverSongItemRenderer>();
-        renderer.highlight = list.songItemPrefab.GetComponent<Image>();
-        renderer.image = ui("Cover", list.songItemPrefab.transform).AddComponent<Image>();
-        renderer.nameText = text("Name", list.songItemPrefab.transform, "", 60);
-        list.songItemPrefab.AddComponent<Button>().onClick.AddListener(renderer.onClick);
+        list.songItemPrefab = songItem("RemoteSongItem");
         navigator.remoteSongList = list;
 
         var selector = panel.AddComponent<DownloadSongSelector>();
@@ -167,6 +154,17 @@ static class MenuScene
         controller.clip1 = silence("click1", 0.1f);
         controller.clip2 = silence("click2", 0.1f);
         return controller;
+    }
+
+    static GameObject songItem(string name)
+    {
+        var item = prefab(name);
+        var renderer = item.AddComponent<BeatSaverSongItemRenderer>();
+        renderer.highlight = item.AddComponent<Image>();
+        renderer.image = ui("Cover", item.transform).AddComponent<Image>();
+        renderer.nameText = text("Name", item.transform, "", 60);
+        item.AddComponent<Button>().onClick.AddListener(renderer.onClick);
+        return item;
     }
 
     static DownloadSongDifficultyRenderer difficultyRenderer(string name, Transform parent, int index)

@@ -34,11 +34,10 @@ public class GameTests
 
     static ScoreManager score { get { return World.find<ScoreManager>("ScoreManager"); } }
 
-    static void cut(float score = 110, float secondsOff = 0)
+    /// <summary>A full-speed cut along the arrow, secondsOff late.</summary>
+    static void cut(float secondsOff = 0)
     {
-        var speed = score >= 70 ? 18 : 0;
-        var timeOff = score == 110 ? 0 : score == 100 ? 0.0375f : secondsOff;
-        GameTests.score.goodCut(new Vector3(0, -speed, 0), Vector3.down, 1, 1 + timeOff, Vector3.zero);
+        score.goodCut(new Vector3(0, -18, 0), Vector3.down, 1, 1 + secondsOff, Vector3.zero);
     }
 
     [Fact]
@@ -110,7 +109,7 @@ public class GameTests
     public void CutScoresAddDirectionSpeedAndTimingAndTheMultiplierStepsUpAndHalves()
     {
         play(World.chart(60, ""), 10);
-        cut(110);
+        cut();
         Assert.Equal("110", World.text("CutScore"));
         score.goodCut(new Vector3(0, -9, 0), Vector3.down, 1, 1, Vector3.zero);
         Assert.Equal("90", World.text("CutScore"));
@@ -135,11 +134,11 @@ public class GameTests
         for (int i = 0; i < 20; i++) cut();
         Assert.Equal("9900", World.text("ScoreText"));
         Assert.Equal("SS", rank(20));
-        score.init(); cut(100);
+        score.init(); cut(0.0375f);
         Assert.Equal("S", rank(1));
-        score.init(); score.goodCut(new Vector3(0, -18, 0), Vector3.down, 1, 1.1125f, Vector3.zero);
+        score.init(); cut(0.1125f);
         Assert.Equal("A", rank(1));
-        score.init(); score.goodCut(new Vector3(0, -18, 0), Vector3.down, 1, 1.15f, Vector3.zero);
+        score.init(); cut(0.15f);
         Assert.Equal("B", rank(1));
         score.init(); cut();
         Assert.Equal("C", rank(2));
