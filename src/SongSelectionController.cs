@@ -143,7 +143,8 @@ public class SongSelectionController : MonoBehaviour
             });
 
             // Index to position. With 5 songs, index 2 gives 1 - 2/4 = 0.5.
-            targetScrollRect.verticalNormalizedPosition = 1f - (float) songIndex / (songObjects.Count - 1);
+            // A single song sits at 1, as in scrollToSong, where the divisor would be zero.
+            targetScrollRect.verticalNormalizedPosition = songObjects.Count > 1 ? 1f - (float) songIndex / (songObjects.Count - 1) : 1f;
             // Cleared so the return-to-song jump happens only on the first load after a level.
             CrossSceneDataStorage.instance.songLocalPath = null;
             yield return initCoroutine(targetScrollRect.verticalNormalizedPosition);

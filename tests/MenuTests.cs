@@ -68,6 +68,21 @@ public class MenuTests
     }
 
     [Fact]
+    public void WithOneSongQuittingALevelSelectsItAgainAtTheTop()
+    {
+        startWithSongs("a");
+        World.run("click DifficultyItem 0", "click PlayLevel", "frames 2");
+        World.until(() => World.find<SaberSongRenderer>("SongRenderer").audioSource.isPlaying);
+        World.run("key Escape", "frames 1", "click Quit");
+        World.until(() => World.shown("MenuNavigator"));
+        World.frames(60);
+        Assert.Equal(1f, World.find<ScrollRect>("SongScroll").verticalNormalizedPosition);
+        World.until(() => World.shown("SelectedSong"));
+        World.run("click DifficultyItem 0", "frames 1");
+        Assert.Equal(TMPro.FontStyles.Bold, World.find<TMPro.TMP_Text>("DifficultyItem", 0).fontStyle);
+    }
+
+    [Fact]
     public void PickingADifficultyShowsItsBestScoreAndPlayHandsTheSongToTheGameScene()
     {
         startWithSongs("a");
