@@ -31,8 +31,9 @@ public class CutScoreRenderer : MonoBehaviour
     }
 
     /// <summary>
-    /// Start colour and position are captured once and reused, so pooled reuse does not inherit the
-    /// faded alpha or drifted position; any running fade is stopped before restarting.
+    /// Start colour and local position are captured once and reused, so pooled reuse does not inherit
+    /// the faded alpha or drifted position; a world-space popup starts where it was spawned. Any
+    /// running fade is stopped before restarting.
     /// </summary>
     public void init(string textToRender, bool useWorldSpace)
     {
@@ -40,7 +41,7 @@ public class CutScoreRenderer : MonoBehaviour
         {
             startColor = text.color;
         }
-        if (startPosition == null)
+        if (startPosition == null || useWorldSpace)
         {
             if (useWorldSpace)
             {

@@ -109,6 +109,7 @@ public class DownloadQueueManager : MonoBehaviour
                 this.downloadSongLoop = null;
                 downloadQueue.RemoveAt(0);
                 currentWebRequest.Abort();
+                currentWebRequest.Dispose();
 
                 if (downloadQueue.Count > 0)
                 {
@@ -128,7 +129,7 @@ public class DownloadQueueManager : MonoBehaviour
 
     /// <summary>
     /// Moves the pending queue into CrossSceneDataStorage so the next instance can resume it. The
-    /// current request is not aborted here.
+    /// current request is aborted and released; its song stays at the head of the moved queue.
     /// </summary>
     public void cancelAll()
     {
@@ -136,6 +137,8 @@ public class DownloadQueueManager : MonoBehaviour
         {
             StopCoroutine(this.downloadSongLoop);
             this.downloadSongLoop = null;
+            currentWebRequest.Abort();
+            currentWebRequest.Dispose();
         }
         if (downloadQueue.Count > 0)
         {
@@ -163,7 +166,7 @@ public class DownloadQueueManager : MonoBehaviour
 
     /// <summary>
     /// Downloads the zip to the temp cache, unzips it into savedsongs/&lt;key&gt;, then registers
-    /// the first folder that holds an info.json. Network errors are only logged.
+    /// the first folder that holds an info.json. Network and HTTP errors are only logged.
     /// </summary>
     IEnumerator downloadOneSong(SaberSongReference song)
     {
@@ -171,7 +174,7 @@ public class DownloadQueueManager : MonoBehaviour
         {
             currentWebRequest = webRequest;
             yield return webRequest.SendWebRequest();
-            if (webRequest.isNetworkError)
+            if (webRequest.isNetworkError || webRequest.isHttpError)
             {
                 Debug.Log(webRequest.error);
             }

@@ -151,7 +151,8 @@ public class DownloadSongSelector : MonoBehaviour
     public void download()
     {
         // Queues only songs with remote metadata that are not pending and not already installed.
-        if (!DownloadQueueManager.instance.isPending(this.selectedSong.song) && this.selectedSong.song.beatSaverSong != null && this.selectedSong.song.localPath == null)
+        if (!DownloadQueueManager.instance.isPending(this.selectedSong.song) && this.selectedSong.song.beatSaverSong != null && this.selectedSong.song.localPath == null
+            && FileCache.instance.getLocalSongByKey(this.selectedSong.song.key) == null)
         {
             DownloadQueueManager.instance.queueSong(this.selectedSong.song);
         }

@@ -14,6 +14,7 @@ public class FileCache : MonoBehaviour
 {
     IEnumerator loadAudioCoroutine;
     IEnumerator loadSpriteCoroutine;
+    UnityWebRequest spriteRequest;
     private static FileCache _instance;
     public static Dictionary<string, AudioClip> audioClipCache = new Dictionary<string, AudioClip>();
     public static Dictionary<string, Sprite> spriteCache = new Dictionary<string, Sprite>();
@@ -58,7 +59,7 @@ public class FileCache : MonoBehaviour
     /// </summary>
     public List<SaberSongReference> getLocalSongs()
     {
-        if (localSongs.Count == 0)
+        if (localSongs.Count == 0 && Directory.Exists(Application.persistentDataPath + "/savedsongs"))
         {
             var directoryPath = Application.persistentDataPath + "/savedsongs";
             DirectoryInfo songDirectory = new DirectoryInfo(Application.persistentDataPath + "/savedsongs");
@@ -192,7 +193,7 @@ public class FileCache : MonoBehaviour
     }
 
     /// <summary>
-    /// Stops the loader once nothing is left; the request in flight is then dropped without caching
+    /// Stops the loader once nothing is left; the request in flight is then released without caching
     /// its sprite.
     /// </summary>
     public void cancelLoadSprite(string source)
@@ -206,6 +207,7 @@ public class FileCache : MonoBehaviour
         {
             StopCoroutine(this.loadSpriteCoroutine);
             this.loadSpriteCoroutine = null;
+            spriteRequest.Dispose();
         }
     }
 
@@ -219,7 +221,7 @@ public class FileCache : MonoBehaviour
                 ((DownloadHandlerAudioClip)www.downloadHandler).streamAudio = true;
                 yield return www.Send();
 
-                if (www.isNetworkError)
+                if (www.isNetworkError || www.isHttpError)
                 {
                     Debug.Log(www.error);
                 }
@@ -247,6 +249,7 @@ public class FileCache : MonoBehaviour
             var source = this.spriteQueue[0];
             using (var uwr = UnityWebRequestTexture.GetTexture(source))
             {
+                spriteRequest = uwr;
                 yield return uwr.SendWebRequest();
 
                 if (uwr.isNetworkError || uwr.isHttpError)

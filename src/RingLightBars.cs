@@ -60,7 +60,7 @@ public class RingLightBars : MonoBehaviour
         {
             // Ring 0 jumps to the target, and ring i reaches it after rotationDelay * i seconds,
             // giving a staggered sweep. Example: with a delay of 0.1, ring 3 takes 0.3 s.
-            float targetRotation = i == 0 ? targetRotationDegrees : Mathf.Lerp(lastTargetRotationDegrees, targetRotationDegrees, (Time.time - lastRotateTime) / (rotationDelay * i));
+            float targetRotation = i == 0 ? targetRotationDegrees : Mathf.LerpAngle(lastTargetRotationDegrees, targetRotationDegrees, (Time.time - lastRotateTime) / (rotationDelay * i));
             targetRotation += offsetPerRing * i;
 
             // Eased toward the target at a rate scaled by frame time and angularSpeed.

@@ -155,6 +155,7 @@ public class SaberSongRenderer : MonoBehaviour
         {
             CrossSceneDataStorage.instance.state = SongState.ERROR;
             SceneManager.LoadScene("Menu");
+            yield break;
         }
 
         starting = true;

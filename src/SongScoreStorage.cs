@@ -50,13 +50,13 @@ public class SongScoreStorage : MonoBehaviour
                     _instance = container.AddComponent<SongScoreStorage>();
                     container.name = "Song score storage (Singleton)";
                     DontDestroyOnLoad(container);
-                    _instance.filePath = Application.persistentDataPath + "/scores.json";
-                    if (File.Exists(_instance.filePath)) {
-                        string json = File.ReadAllText(_instance.filePath);
-                        ScoreDataFile file = JsonUtility.FromJson<ScoreDataFile>(json);
-                        foreach (ScoreDataEntry entry in file.data) {
-                            _instance.scoreData[entry.path] = entry;
-                        }
+                }
+                _instance.filePath = Application.persistentDataPath + "/scores.json";
+                if (File.Exists(_instance.filePath)) {
+                    string json = File.ReadAllText(_instance.filePath);
+                    ScoreDataFile file = JsonUtility.FromJson<ScoreDataFile>(json);
+                    foreach (ScoreDataEntry entry in file.data) {
+                        _instance.scoreData[entry.path] = entry;
                     }
                 }
             }
@@ -91,8 +91,6 @@ public class SongScoreStorage : MonoBehaviour
     }
 
     public void writeScoreData(string path, ScoreDataEntry data) {
-        // Rebuilt here because filePath is only set when the instance is created by the getter,
-        // not when one is found in the scene.
         filePath = Application.persistentDataPath + "/scores.json";
         // Only a strictly higher score replaces the stored one. Ties and lower scores cause no
         // write.

@@ -256,6 +256,7 @@ public class SongSelectionController : MonoBehaviour
         if (switchSongCoroutineInstance != null)
         {
             StopCoroutine(switchSongCoroutineInstance);
+            MenuNavigator.instance.StopCoroutine(switchSongCoroutineInstance);
         }
         switchSongCoroutineInstance = stopSongCoroutine();
         // Run on MenuNavigator so the fade-out continues even if this object is deactivated.
@@ -283,6 +284,7 @@ public class SongSelectionController : MonoBehaviour
         if(switchSongCoroutineInstance != null)
         {
             StopCoroutine(switchSongCoroutineInstance);
+            MenuNavigator.instance.StopCoroutine(switchSongCoroutineInstance);
         }
 
         // The preview plays until the end of the clip.

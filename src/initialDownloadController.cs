@@ -74,7 +74,7 @@ public class initialDownloadController : MonoBehaviour
         {
             this.currentWebRequest = webRequest;
             yield return webRequest.SendWebRequest();
-            if (webRequest.isNetworkError)
+            if (webRequest.isNetworkError || webRequest.isHttpError)
             {
                 Debug.Log(webRequest.error);
             }

@@ -16,14 +16,14 @@ public class DownloadTests
     }
 
     /// <summary>A menu with one local song of key k2, on the downloads tab of a server listing k1,
-    /// k2, a download that never answers and an unsafe key.</summary>
+    /// k2, a download that never answers, an unsafe key and a download that is not found.</summary>
     static void openDownloads()
     {
         World.reset();
         File.WriteAllText(Path.Combine(World.localSong("local", 6, World.chart(120, ""), "Easy"), "key"), "k2");
         var template = World.song(Path.Combine(World.dataDir, "template"), "Remote One", 1, World.chart(120, ""), "Easy");
         var list = "{\"songs\":[" + remote("k1", "Remote One", "download/k1") + "," + remote("k2", "Remote Two", "download/k2") + ","
-            + remote("slow", "Slow", "hang/slow") + "," + remote("../evil", "Evil", "download/evil") + "]}";
+             + remote("slow", "Slow", "hang/slow") + "," + remote("../evil", "Evil", "download/evil") + "," + remote("k3", "Gone", "gone/k3") + "]}";
         var server = World.serve(path =>
         {
             if (path.StartsWith("/hang")) Thread.Sleep(Timeout.Infinite);
@@ -34,7 +34,7 @@ public class DownloadTests
         World.start(server);
         World.until(() => World.shown("SelectedSong"));
         World.run("click DownloadsTab");
-        World.until(() => Program.show("RemoteSongItem").Split('\n').Count(l => l.StartsWith("RemoteSongItem")) == 4);
+        World.until(() => Program.show("RemoteSongItem").Split('\n').Count(l => l.StartsWith("RemoteSongItem")) == 5);
     }
 
     static void select(int index) { World.run("click RemoteSongItem " + index, "frames 1"); }
@@ -92,7 +92,7 @@ public class DownloadTests
     }
 
     [Fact]
-    public void AnUnsafeKeyOrASongWithoutUrlIsRefused()
+    public void AnUnsafeKeyOrASongWithoutUrlIsRefusedAndANotFoundDownloadIsSkipped()
     {
         openDownloads();
         select(3);
@@ -104,6 +104,13 @@ public class DownloadTests
         output = World.log(() => DownloadQueueManager.instance.queueSong(new SaberSongReference { key = "x" }));
         Assert.Contains("Cannot download song x, url is null.", output);
         Assert.Empty(DownloadQueueManager.instance.downloadQueue);
+
+        select(4);
+        output = World.log(() => { World.run("click Download"); World.until(() => DownloadQueueManager.instance.downloadQueue.Count == 0); });
+        Assert.Contains("HTTP/1.1 404 Not Found", output);
+        Assert.DoesNotContain("EXCEPTION", output);
+        World.frames(1);
+        Assert.Equal("Download", button());
     }
 
     [Fact]

@@ -124,6 +124,9 @@ public class GameTests
         score.miss(Vector3.zero);
         Assert.Equal("4x", World.text("MultiplierText"));
         Assert.Equal("0", World.text("ComboText"));
+        World.frames(50);
+        score.miss(Vector3.right);
+        Assert.Equal(1f, World.find<Transform>("MissPopup").position.x);
     }
 
     [Fact]
@@ -215,6 +218,13 @@ public class GameTests
         Assert.InRange(ring.color.a, 0.2f, 0.3f);
         Assert.InRange(World.find<Transform>("RingsRing1").localEulerAngles.z, 30f, 90f);
         Assert.True(World.find<RingLightBars>("SmallRings").isZoomed);
+        var rings = World.find<RingLightBars>("Rings");
+        rings.rotate();
+        rings.rotate();
+        for (int i = 0; i < 4; i++) rings.rings[i].transform.localRotation = Quaternion.Euler(0, 0, 270 + 5 * i);
+        rings.rotate();
+        World.frames(9);
+        Assert.InRange(World.find<Transform>("RingsRing4").localEulerAngles.z, 286f, 300f);
         var bar = World.find<Transform>("LeftRotatingBarsFront1");
         var angle = bar.localEulerAngles.x;
         World.frames(20);

@@ -40,6 +40,18 @@ public class MenuTests
     }
 
     [Fact]
+    public void FirstRunStillOpensAnEmptyMainMenuWhenTheServerAnswersNotFound()
+    {
+        World.reset();
+        World.start(World.serve(path => null));
+        var mainMenu = World.find<MenuNavigator>("MenuNavigator").mainMenuPanel;
+        var output = World.log(() => { World.until(() => mainMenu.activeSelf, 3000); World.frames(30); });
+        Assert.Contains("HTTP/1.1 404 Not Found", output);
+        Assert.DoesNotContain("EXCEPTION", output);
+        Assert.False(World.shown("SongItem"));
+    }
+
+    [Fact]
     public void ScrollingHighlightsTheNeighboursThenSelectsTheCentredSongWithItsPreviewAndSortedDifficulties()
     {
         startWithSongs("a", "b", "c");

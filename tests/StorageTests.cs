@@ -19,6 +19,10 @@ public class StorageTests
 
         Assert.Equal(500, SongScoreStorage.instance.getScoreData("a/Easy.json", chart).score);
         Assert.Null(SongScoreStorage.instance.getScoreData("a/Hard.json", chart));
+        Object.Destroy(SongScoreStorage.instance.gameObject);
+        PlayerLoop.tick();
+        new GameObject("Placed in the scene").AddComponent<SongScoreStorage>();
+        Assert.Equal(500, SongScoreStorage.instance.getScoreData("a/Easy.json", chart).score);
         chart._notes.Add(SaberNote.build(2, 1, 0, 0, 0));
         Assert.Null(SongScoreStorage.instance.getScoreData("a/Easy.json", chart));
     }

@@ -165,6 +165,13 @@ namespace UnityEngine
         public static int Clamp(int value, int min, int max) { return value < min ? min : value > max ? max : value; }
         public static float Clamp01(float value) { return Clamp(value, 0, 1); }
         public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
+
+        /// <summary>Lerp along the shorter way round the circle, in degrees.</summary>
+        public static float LerpAngle(float a, float b, float t)
+        {
+            float delta = ((b - a) % 360 + 360) % 360;
+            return a + (delta > 180 ? delta - 360 : delta) * Clamp01(t);
+        }
         public static float Max(float a, float b) { return a > b ? a : b; }
         public static int Max(int a, int b) { return a > b ? a : b; }
         public static float Min(float a, float b) { return a < b ? a : b; }
