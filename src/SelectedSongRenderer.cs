@@ -54,7 +54,7 @@ public class SelectedSongRenderer : MonoBehaviour
         }
     }
 
-    public void deactivateImmmediately()
+    public void deactivateImmediately()
     {
         stopFade();
         gameObject.SetActive(false);

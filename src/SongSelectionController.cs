@@ -270,7 +270,7 @@ public class SongSelectionController : MonoBehaviour
 
         audioSource.clip = null;
 
-        selectedSongRenderer.deactivateImmmediately();
+        selectedSongRenderer.deactivateImmediately();
     }
 
     public void playPreview(AudioClip clip, float start) {

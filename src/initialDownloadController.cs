@@ -34,7 +34,7 @@ public class initialDownloadController : MonoBehaviour
         this.totalSongCount = songUrls.Length;
         // The counter is 1-based, so the display reads "Song 1/22" during the first download.
         this.currentSongCount = 1;
-        StartCoroutine(this.donwloadAllSongs(songUrls));
+        StartCoroutine(this.downloadAllSongs(songUrls));
     }
 
     void Update()
@@ -54,7 +54,7 @@ public class initialDownloadController : MonoBehaviour
         }
     }
 
-    IEnumerator donwloadAllSongs(string[] songUrls)
+    IEnumerator downloadAllSongs(string[] songUrls)
     {
         foreach (string url in songUrls)
         {
