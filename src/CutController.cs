@@ -107,7 +107,6 @@ public class CutController : MonoBehaviour
             bladeObject.GetComponent<TrailRenderer>().enabled = true;
             hitPosition = bladeObject.transform.position;
             RaycastHit boxHit;
-            Vector3 cameraPosition = Camera.main.transform.position;
             // Swipe direction is the screen-space step since the previous frame; it sets the score
             // direction, the particle and slice rotation, and the angle test.
             Vector3 direction = inputPosition - touch.lastInputPositions[touch.lastInputPositions.Count - 1];
@@ -127,7 +126,6 @@ public class CutController : MonoBehaviour
                 hitObject.transform.localEulerAngles = new Vector3(0, 0, Vector3.SignedAngle(Vector3.up, direction, Vector3.forward));
                 cutObject.transform.localEulerAngles = new Vector3(0, 0, Vector3.SignedAngle(Vector3.up, direction, Vector3.forward));
                 cutObject.GetComponent<SlicedCube>().Slice(direction);
-                var shapeModule = hitObject.GetComponent<ParticleSystem>().main;
                 successfulCut.GetComponent<SaberNoteRenderer>().hasCut = true;
                 // The first good cut with an uncoloured blade fixes its colour, and a second
                 // finger, if present, gets the opposite colour so each hand owns one colour.
@@ -193,7 +191,6 @@ public class CutController : MonoBehaviour
     private GameObject testIfSuccessfulCut(Vector3 inputPosition, TrackedTouch touch, out RaycastHit boxHit)
     {
 
-        Vector3 direction = inputPosition - touch.lastInputPositions[0];
         Vector3 lastDirection = inputPosition - touch.lastInputPositions[touch.lastInputPositions.Count - 1];
         // Movements under 3 pixels since the last frame are not swipes, so a resting finger never
         // cuts.
@@ -202,7 +199,6 @@ public class CutController : MonoBehaviour
             boxHit = new RaycastHit();
             return null;
         }
-        float speed = direction.magnitude / (Time.deltaTime * touch.lastInputPositions.Count);
         float offset = 2;
         Vector3 currentBladePosition = touch.bladeObject.transform.position;
         Vector3 lastBladePosition = touch.lastWorldPositions[touch.lastWorldPositions.Count - 1];
@@ -286,9 +282,7 @@ public class CutController : MonoBehaviour
     /// </summary>
     private GameObject testIfUnsuccessfulCut(Vector3 inputPosition, TrackedTouch touch, out RaycastHit boxHit)
     {
-        Vector3 direction = inputPosition - touch.lastInputPositions[0];
         Vector3 lastDirection = inputPosition - touch.lastInputPositions[touch.lastInputPositions.Count - 1];
-        float speed = direction.magnitude / (Time.deltaTime * touch.lastInputPositions.Count);
         float offset = 1;
         Vector3 currentBladePosition = touch.bladeObject.transform.position;
         if (Physics.Raycast(currentBladePosition + offset * Vector3.forward, Vector3.back, out boxHit, 2 * offset, 1 << LayerMask.NameToLayer("notes")))

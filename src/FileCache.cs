@@ -61,7 +61,6 @@ public class FileCache : MonoBehaviour
     {
         if (localSongs.Count == 0 && Directory.Exists(Application.persistentDataPath + "/savedsongs"))
         {
-            var directoryPath = Application.persistentDataPath + "/savedsongs";
             DirectoryInfo songDirectory = new DirectoryInfo(Application.persistentDataPath + "/savedsongs");
             var directories = (from fileInfo in songDirectory.GetFiles("info.json", SearchOption.AllDirectories)
                               select fileInfo.DirectoryName).ToArray();

@@ -153,7 +153,7 @@ public class ScoreManager : MonoBehaviour
     public void badCut(Vector3 badCutPosition)
     {
         Vector3 position = new Vector3(badCutPosition.x, badCutPosition.y, 5.5f);
-        var cutScore = SimplePool.Spawn(badCutPrefab, position, Quaternion.identity);
+        SimplePool.Spawn(badCutPrefab, position, Quaternion.identity);
         breakCombo();
     }
 
