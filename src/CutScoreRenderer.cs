@@ -70,13 +70,13 @@ public class CutScoreRenderer : MonoBehaviour
         {
             if (useWorldSpace)
             {
-                gameObject.transform.position = new Vector3(startPosition.Value.x, startPosition.Value.y, startPosition.Value.z + positionCurve.Evaluate((float)i / fadeTime));
+                gameObject.transform.position = new Vector3(startPosition.Value.x, startPosition.Value.y, startPosition.Value.z + positionCurve.Evaluate(i / fadeTime));
             }
             else
             {
-                gameObject.transform.localPosition = new Vector3(startPosition.Value.x, startPosition.Value.y, startPosition.Value.z + positionCurve.Evaluate((float)i / fadeTime));
+                gameObject.transform.localPosition = new Vector3(startPosition.Value.x, startPosition.Value.y, startPosition.Value.z + positionCurve.Evaluate(i / fadeTime));
             }
-            text.color = new Color(startColor.Value.r, startColor.Value.g, startColor.Value.b, alphaCurve.Evaluate((float)i / fadeTime));
+            text.color = new Color(startColor.Value.r, startColor.Value.g, startColor.Value.b, alphaCurve.Evaluate(i / fadeTime));
             yield return null;
         }
         if (!singleMode)

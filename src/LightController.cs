@@ -106,7 +106,7 @@ public class LightController : MonoBehaviour
     {
         for (int i = 0; i <= 120; i++)
         {
-            float curveTarget = endWithOn ? ((float)i / 120f) : 1f - ((float)i / 120f);
+            float curveTarget = endWithOn ? (i / 120f) : 1f - (i / 120f);
             float targetTransparency = fadeCurve.Evaluate(curveTarget);
             setTransparency(gameObjects, targetTransparency);
             yield return null;
@@ -188,10 +188,10 @@ public class LightController : MonoBehaviour
                 break;
             case 12:
                 // Event value is divided by 8 for rotation speed, so 4 gives 0.5.
-                leftRotatingLightBars.setSpeed((float)saberEvent._value/ 8f);
+                leftRotatingLightBars.setSpeed(saberEvent._value / 8f);
                 break;
             case 13:
-                rightRotatingLightBars.setSpeed((float)saberEvent._value / 8f);
+                rightRotatingLightBars.setSpeed(saberEvent._value / 8f);
                 break;
             default:
                 Debug.Log("Skipped event "+saberEvent._type);

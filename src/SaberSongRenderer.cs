@@ -251,14 +251,14 @@ public class SaberSongRenderer : MonoBehaviour
     {
         for (int i = 0; i < 90; i++)
         {
-            var currentValue = 1f - ((float)i / 90f);
+            var currentValue = 1f - (i / 90f);
             if (i % 5 == 0)
             {
                 // Pitch is updated only every fifth frame while volume changes every frame.
                 audioSource.pitch = failurePitchCurve.Evaluate(currentValue);
             }
-            audioSource.volume = 1f - ((float)i / 90f);
-            pauseTime += Time.deltaTime * (1f - ((float)i / 90f));
+            audioSource.volume = 1f - (i / 90f);
+            pauseTime += Time.deltaTime * (1f - (i / 90f));
             yield return null;
             
 

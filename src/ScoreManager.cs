@@ -50,11 +50,11 @@ public class ScoreManager : MonoBehaviour
         multiplierText.text = currentMultiplier.ToString() + "x";
         comboText.text = currentCombo.ToString();
 
-        healthSlider.value = ((float)currentLife) / (float)maxLife;
+        healthSlider.value = (float)currentLife / maxLife;
 
         
         // At the top multiplier the bar shows full instead of an empty progress ratio.
-        multiplierSlider.value = (currentMultiplier == maxMultiplier) ? 1f : ((float)currentMultiplierProgress / (float)nextMultiplierGoal);
+        multiplierSlider.value = (currentMultiplier == maxMultiplier) ? 1f : ((float)currentMultiplierProgress / nextMultiplierGoal);
     }
 
     public int getLife()
@@ -238,7 +238,7 @@ public class ScoreManager : MonoBehaviour
         var maxScore = calcMaxScore(totalNotes);
 
         // Ranks by share of the highest score: above 0.95 SS, 0.85 S, 0.675 A, 0.5 B, otherwise C.
-        var stars = (float)currentScore / (float)maxScore;
+        var stars = (float)currentScore / maxScore;
 
         var rank = "C";
 

@@ -128,7 +128,7 @@ public class SettingController : MonoBehaviour
     private void setForceFeedback(int targetForce)
     {
         // Integer division, so values between tens drop to the lower step.
-        forceFeedbackSlider.value = (float)(targetForce / 10);
+        forceFeedbackSlider.value = targetForce / 10;
         forceFeedbackText.text = (targetForce > 0) ? targetForce.ToString() : "OFF";
         CrossSceneDataStorage.instance.settings.vibrationStrength = targetForce;
     }
