@@ -81,13 +81,13 @@ public class SongSelectionController : MonoBehaviour
     /// </summary>
     void addClickHandlers(BeatSaverSongItemRenderer songItem, int index)
     {
-        songItem.GetComponent<BeatSaverSongItemRenderer>().SetOnClickHandler(
+        songItem.SetOnClickHandler(
             new Action<BeatSaverSongItemRenderer>((item) => 
             {
                 scrollToSong(index);
             })
         );
-        songItem.GetComponent<BeatSaverSongItemRenderer>().SetOnSelectedAndLoadedCallback(
+        songItem.SetOnSelectedAndLoadedCallback(
             new Action<BeatSaverSongItemRenderer>((item) =>
             {
                 playPreview(item.clip, item.song.saberSongInfo.previewStartTime);
